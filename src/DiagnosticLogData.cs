@@ -1,0 +1,17 @@
+namespace AcquityLog
+{
+	///////////////////////////////////////////////////////////////////////////////////////////////
+	//
+	//		FILE NAME:	DiagnosticLogData.cs
+	//
+	//		FILE TYPE:	C# Source File
+	//
+	//		PURPOSE:	Defines a class that handle Acquity Diagnostic Log Data
+	//
+	///////////////////////////////////////////////////////////////////////////////////////////////
+	public class DiagnosticLogData
+	{
+		// public properties for bean access
+		public string[] DiagnosticData;
+	}
+}

@@ -1,0 +1,19 @@
+namespace AcquityLog
+{
+///////////////////////////////////////////////////////////////////////////////////////////////
+//
+//		FILE NAME:	EmpowerMessageBoardData.cs
+//
+//		FILE TYPE:	C# Source File
+//
+//		PURPOSE:	Defines a class that handle Empower Message Board Data
+//
+///////////////////////////////////////////////////////////////////////////////////////////////
+	
+	public class EmpowerMessageBoardData
+	{
+		// public properties for bean access
+		public string[] EmpowerMessageBoardStrings;
+
+	}
+}
