@@ -87,7 +87,7 @@ namespace AcquityLog
                             // Files from all units land in one flat folder, so two units with the
                             // same file name overwrite each other and both entries point at the
                             // last copy.
-                            tempDirFile = this.htmlDir + "\\" + TEMPACQUITYCONNECTIONSINSIGHTDIRECTORY + "\\" + fileInfo.Name;
+                            tempDirFile = Path.Combine( this.htmlDir.FullName, TEMPACQUITYCONNECTIONSINSIGHTDIRECTORY, fileInfo.Name );
 
                             // The mutex guards each copy against concurrent writers; after a 10 s
                             // timeout the copy is skipped but the entry is still queued.

@@ -700,8 +700,11 @@ namespace AcquityLog
 			systemName = systemName.Remove(0, 1);
 			systemName = systemName.Remove(systemName.Length - 1, 1);
 
-			// If the system name used up every token, this index runs past the end and throws.
-			// Callers do not catch it.
+			// If the system name used up every token, the line is not in the bracketed form.
+			if (index >= tokens.Length)
+			{
+				return false;
+			}
 			string shortTag = tokens[index++];
 			while (shortTag[shortTag.Length - 1] != ')' && index < tokens.Length)
 			{
@@ -736,10 +739,14 @@ namespace AcquityLog
                 }
             }
 
+            // A line with no text after the module tag is not parsed.
+            if (index >= tokens.Length)
+            {
+                return false;
+            }
             message = serviceMessage;
-			// This takes the first text token after the module tag. It throws if no token is left.
-			// "[Service]" goes after that first word, so the system name and module tag are not
-			// part of the message.
+			// This takes the first text token after the module tag. "[Service]" goes after that
+			// first word, so the system name and module tag are not part of the message.
 			message = message + " " + tokens[index++];
 
             if (!found)
