@@ -1158,6 +1158,7 @@ namespace AcquityLog
 							}
 							else {
 							   unit.statusDetailFile = null;
+							   break;
 						   }
 						}
 				   }

@@ -68,18 +68,26 @@ namespace AcquityLog.Tests
         }
 
         [Fact]
-        public void J3_DuplicateInstrumentKeepsTheCopyWithTheNewerStatusFile()
+        public void J3_DuplicateInstrumentKeepsOnlyTheCopyWithTheNewestStatusFile()
         {
-            using (Site site = new Site())
+            // One instrument under three system names; ages[i] is the age in hours of LAB(i+1)'s status file.
+            foreach (int[] ages in new[] { new[] { 0, 1, 2 }, new[] { 0, 2, 1 }, new[] { 1, 0, 2 }, new[] { 1, 2, 0 }, new[] { 2, 0, 1 }, new[] { 2, 1, 0 } })
             {
-                site.Unit("LAB1-SM", "SM", "LAB1", "S1");
-                site.Unit("LAB2-SM", "SM", "LAB2", "S1");
-                File.SetLastWriteTime(Path.Combine(site.Html, "LAB1-SM", "SM-StatusDetail-LAB1-S1.xml"), DateTime.Now.AddHours(-1));
+                using (Site site = new Site())
+                {
+                    for (int i = 0; i < ages.Length; i++)
+                    {
+                        string system = "LAB" + (i + 1);
+                        site.Unit(system + "-SM", "SM", system, "S1");
+                        File.SetLastWriteTime(Path.Combine(site.Html, system + "-SM", "SM-StatusDetail-" + system + "-S1.xml"), DateTime.Now.AddHours(-ages[i]));
+                    }
 
-                site.Run();
+                    site.Run();
 
-                Assert.Equal(new[] { "LAB2" }, Texts(Site.Load(site.GenericLog), "/Log/GenericInstrument/Common/SystemName"));
-                Assert.Equal(new[] { "LAB2" }, Texts(Site.Load(site.TopologyFile), "/Systems/System/SystemName"));
+                    string[] newest = { "LAB" + (Array.IndexOf(ages, 0) + 1) };
+                    Assert.Equal(newest, Texts(Site.Load(site.GenericLog), "/Log/GenericInstrument/Common/SystemName"));
+                    Assert.Equal(newest, Texts(Site.Load(site.TopologyFile), "/Systems/System/SystemName"));
+                }
             }
         }
 
