@@ -105,7 +105,7 @@ namespace AcquityLog
                 if (subkey == null) {
                     // Opening a missing subkey returns null rather than throwing, so the key is
                     // created first and then reopened writable before any SetValue call.
-                    Registry.LocalMachine.CreateSubKey(REG_PREFIX + SLASH + LOGCOLLECTION); // Case LOGCOLLECTION
+                    Registry.LocalMachine.CreateSubKey(REG_PREFIX + SLASH + LOGCOLLECTION).Close(); // Case LOGCOLLECTION
                     subkey = Registry.LocalMachine.OpenSubKey(REG_PREFIX + SLASH + LOGCOLLECTION, true); // Case LOGCOLLECTION
                     if (subkey == null) {
 						return false;
@@ -142,6 +142,7 @@ namespace AcquityLog
                     // Only the value 1 turns debug on; 2 or -1 leave it off.
                     debugOn = (tmp == 1);
                 }
+                subkey.Close();
             }
             // handling exception
             catch (System.Exception)
@@ -276,11 +277,15 @@ namespace AcquityLog
             string resVal;
             try
             {
-                RegistryKey  regKey = Registry.LocalMachine.OpenSubKey(subkey);
-                resVal = (string)regKey.GetValue(valIdent);
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(subkey))
+                {
+                    resVal = (string)regKey.GetValue(valIdent);
+                }
                 if (resVal == null) {
-                    regKey = Registry.LocalMachine.OpenSubKey(subkey, true);
-                    regKey.SetValue(valIdent, defVal);
+                    using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(subkey, true))
+                    {
+                        regKey.SetValue(valIdent, defVal);
+                    }
                     resVal = (string)defVal.Clone();
                 }
             }
@@ -298,16 +303,19 @@ namespace AcquityLog
         /// </summary>
         private static int ReadRegistryValueDefault(string subkey, string valIdent, int defVal)
         {
-            RegistryKey regKey;
             try
             {
-                regKey = Registry.LocalMachine.OpenSubKey(subkey );
-                return (int)regKey.GetValue(valIdent);
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(subkey ))
+                {
+                    return (int)regKey.GetValue(valIdent);
+                }
             }
             catch (System.Exception)
             {
-                regKey = Registry.LocalMachine.OpenSubKey(subkey, true);
-                regKey.SetValue(valIdent, defVal);
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(subkey, true))
+                {
+                    regKey.SetValue(valIdent, defVal);
+                }
                 return defVal;
             }
         }

@@ -90,7 +90,7 @@ namespace AcquityLog
                             tempDirFile = Path.Combine( this.htmlDir.FullName, TEMPACQUITYCONNECTIONSINSIGHTDIRECTORY, fileInfo.Name );
 
                             // The mutex guards each copy against concurrent writers; after a 10 s
-                            // timeout the copy is skipped but the entry is still queued.
+                            // timeout the file is skipped and left in place for a later pass.
                             if ( configStatusMutex.WaitOne( 10000, false ) )
                             {
                                 try
@@ -101,6 +101,10 @@ namespace AcquityLog
                                 {
                                     configStatusMutex.ReleaseMutex();
                                 }
+                            }
+                            else
+                            {
+                                continue;
                             }
                             tempFiles.Enqueue( new TempFileData( tempDirFile, htmlUnitDir.Name ) );
 

@@ -278,6 +278,7 @@ namespace AcquityLog
 				string x = "";
 				StreamReader reader = File.OpenText( configFile );
 				x = reader.ReadToEnd();
+				reader.Close();
 				if ( x != null && x != "" )
 				{
 					XmlDocument doc = new XmlDocument();
@@ -289,10 +290,8 @@ namespace AcquityLog
 				}
 				else
 				{
-					// This early return leaves the reader open.
 					return false;
 				}
-				reader.Close();
 			}
 			catch( Exception )
 			{

@@ -111,11 +111,12 @@ namespace AcquityLog
 			//Get file information of each instrument from the static location
 			StopWatchTimer copyTimer = new StopWatchTimer();
 			copyTimer.StartTimer();
-			// The return value of LockMutex is ignored. After the 10 second timeout the copy goes
-			// ahead unlocked, and ReleaseMutex is still called on a mutex this thread may not own.
-			LockMutex(configStatusMutex);
-			moduleFiles.CopyStatusDetailAndConfigFilesToTempDir(configStatusMutex, firstCall);
-			UnLockMutex(configStatusMutex);
+			// After the 10 second timeout the copy is skipped, and the files wait for a later pass.
+			if (LockMutex(configStatusMutex))
+			{
+				moduleFiles.CopyStatusDetailAndConfigFilesToTempDir(configStatusMutex, firstCall);
+				UnLockMutex(configStatusMutex);
+			}
 
 			Console.WriteLine("Seconds to copy files: " + copyTimer.EndTimer().ToString());
 
@@ -127,9 +128,11 @@ namespace AcquityLog
             //Get the alarm file
 			StopWatchTimer alarmTimer = new StopWatchTimer();
 			alarmTimer.StartTimer();
-			LockMutex(alarmFileMutex);
-			ReadInAlarmFile();
-			UnLockMutex(alarmFileMutex);
+			if (LockMutex(alarmFileMutex))
+			{
+				ReadInAlarmFile();
+				UnLockMutex(alarmFileMutex);
+			}
 			Console.WriteLine("Time to read alarms: " + alarmTimer.EndTimer().ToString());
 
             //associate error strings to individual system units
@@ -388,6 +391,7 @@ namespace AcquityLog
                 String xmltext = "";
                 StreamReader streamReader = System.IO.File.OpenText(fileFullPath);
                 xmltext = streamReader.ReadToEnd();
+                streamReader.Close();
                 // This condition is always true, because ReadToEnd never returns null. An empty
                 // file reaches LoadXml, throws, and returns false through the catch.
                 if (xmltext != null || xmltext != "")
@@ -401,9 +405,6 @@ namespace AcquityLog
                 {
                     return false;
                 }
-                // The reader is closed only on success. If an exception occurs, the handle is left
-                // to the finalizer.
-                streamReader.Close();
             }
             catch
             {
@@ -548,10 +549,7 @@ namespace AcquityLog
 					{
 						if (unit.Complete && unit.IsShortName(registry.W2200Short) && unit.IsOldSystem())
 						{
-							// TrimStart removes any leading characters that appear in the short
-							// name, not the short name as a prefix. It can therefore also strip
-							// the first letters of the message that follows.
-							alarm = alarm.TrimStart(registry.W2200Short.ToCharArray());
+							if (alarm.StartsWith(registry.W2200Short)) alarm = alarm.Substring(registry.W2200Short.Length);
 
 							if (alarm.IndexOf(SERVICE_TAG) == -1)
 							{
@@ -570,7 +568,7 @@ namespace AcquityLog
 					{
 						if (unit.Complete && unit.IsShortName(registry.WVHPShort) && unit.IsOldSystem())
 						{
-							alarm = alarm.TrimStart(registry.WVHPShort.ToCharArray());
+							if (alarm.StartsWith(registry.WVHPShort)) alarm = alarm.Substring(registry.WVHPShort.Length);
 
 							if (alarm.IndexOf(SERVICE_TAG) == -1)
 							{
@@ -590,7 +588,7 @@ namespace AcquityLog
 					{
 						if (unit.Complete && unit.IsShortName(registry.V2487Short) && unit.IsOldSystem())
 						{
-							alarm = alarm.TrimStart(registry.V2487Short.ToCharArray());
+							if (alarm.StartsWith(registry.V2487Short)) alarm = alarm.Substring(registry.V2487Short.Length);
 
 							if (alarm.IndexOf(SERVICE_TAG) == -1)
 							{
@@ -610,7 +608,7 @@ namespace AcquityLog
 					{
 						if (unit.Complete && unit.IsShortName(registry.PDAShort) && unit.IsOldSystem())
 						{
-							alarm = alarm.TrimStart(registry.PDAShort.ToCharArray());
+							if (alarm.StartsWith(registry.PDAShort)) alarm = alarm.Substring(registry.PDAShort.Length);
 
 							if (alarm.IndexOf(SERVICE_TAG) == -1)
 							{
@@ -630,7 +628,7 @@ namespace AcquityLog
 					{
 						if (unit.Complete && unit.IsShortName(registry.ELSDShort) && unit.IsOldSystem())
 						{
-							alarm = alarm.TrimStart(registry.ELSDShort.ToCharArray());
+							if (alarm.StartsWith(registry.ELSDShort)) alarm = alarm.Substring(registry.ELSDShort.Length);
 
 							if (alarm.IndexOf(SERVICE_TAG) == -1)
 							{
@@ -689,7 +687,7 @@ namespace AcquityLog
 			// above. The system name may contain spaces, so tokens are joined until one ends with
 			// ')'. Example: "E1 (Lab A) (SM#123) text" gives "(Lab A)" and then "Lab A" once the
 			// brackets are stripped.
-			while (systemName[systemName.Length - 1] != ')' && index < tokens.Length)
+			while (!systemName.EndsWith(")") && index < tokens.Length)
 			{
 				systemName = systemName + " ";
 				systemName = systemName + tokens[index++];
@@ -706,10 +704,15 @@ namespace AcquityLog
 				return false;
 			}
 			string shortTag = tokens[index++];
-			while (shortTag[shortTag.Length - 1] != ')' && index < tokens.Length)
+			while (!shortTag.EndsWith(")") && index < tokens.Length)
 			{
 				shortTag = shortTag + " ";
 				shortTag = shortTag + tokens[index++];
+			}
+			// A line with no text after the module tag is not parsed.
+			if (index >= tokens.Length)
+			{
+				return false;
 			}
 			shortTag = shortTag.Remove(0, 1);
 			shortTag = shortTag.Remove(shortTag.Length - 1, 1);
@@ -739,11 +742,6 @@ namespace AcquityLog
                 }
             }
 
-            // A line with no text after the module tag is not parsed.
-            if (index >= tokens.Length)
-            {
-                return false;
-            }
             message = serviceMessage;
 			// This takes the first text token after the module tag. "[Service]" goes after that
 			// first word, so the system name and module tag are not part of the message.

@@ -38,6 +38,7 @@ namespace MutexSecurity
             sa.nLength = Marshal.SizeOf(typeof(SECURITY_ATT));
 
             Handle = CreateMutexW(ref sa, bInitialOwner, mutexName);
+            Marshal.FreeHGlobal(sa.lpSecurityDescriptor);
 
             return Handle;
         }

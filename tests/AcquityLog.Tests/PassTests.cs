@@ -104,14 +104,17 @@ namespace AcquityLog.Tests
                     "E200 (Other Lab) (BSM#B2) Pressure high",
                     "",
                     "W300 ACQ-TUV Lamp weak",
-                    "Disk space is low now");
+                    "Disk space is low now",
+                    "Backup  failed on drive D",
+                    "Pressure high (channel A) 3");
 
                 site.Run();
 
                 XmlDocument generic = Site.Load(site.GenericLog);
                 Assert.Equal(new[] { "E100 Door [Service] open" }, Texts(generic, Instrument("LAB1", "SM") + "/MessageStrings/Message"));
                 Assert.Equal(new[] { "E200 Pressure [Service] high" }, Texts(generic, Instrument("LAB2", "BSM") + "/MessageStrings/Message"));
-                Assert.Equal(new[] { "Disk space is low now [Service]" }, Texts(generic, Instrument("CDS", "CDSMessages") + "/MessageStrings/Message"));
+                Assert.Equal(new[] { "Backup  failed on drive D [Service]", "Disk space is low now [Service]", "Pressure high (channel A) 3 [Service]" },
+                    Texts(generic, Instrument("CDS", "CDSMessages") + "/MessageStrings/Message"));
                 Assert.Equal(new[] { "Unknown" }, Texts(generic, Instrument("CDS", "CDSMessages") + "/Common/SerialNumber"));
                 XmlDocument legacy = Site.Load(site.LegacyLog);
                 Assert.Equal(new[] { "W300 ACQ-TUV Lamp weak [Service]" }, Texts(legacy, "/Log/AcquityTUV/ErrorLog/ErrorLogStrings/string"));
@@ -255,6 +258,25 @@ namespace AcquityLog.Tests
                 string line = output.Split('\n').Single(l => l.StartsWith("Time to read alarms: "));
                 Assert.True(double.Parse(line.Substring("Time to read alarms: ".Length)) >= 1.0, line);
                 Assert.False(File.Exists(site.AlarmFile));
+            }
+        }
+
+        [Fact]
+        public void J10_WhileAnotherProgramKeepsBothMutexesThePassSkipsTheCopyAndTheAlarmRead()
+        {
+            using (Site site = new Site())
+            {
+                site.Unit("LAB1-SM", "SM", "LAB1", "S1");
+                site.Alarms("Disk space is low now");
+
+                using (new MutexHolder(GenericLogFile.ALARMFILEMUTEXNAME, GenericLogFile.CONFIGSTATUSMUTEXNAME))
+                {
+                    site.Run();
+                }
+
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(site.Html, "LAB1-SM")).Length);
+                Assert.True(File.Exists(site.AlarmFile));
+                Assert.Equal(0, Site.Load(site.GenericLog).SelectNodes("/Log/GenericInstrument").Count);
             }
         }
 

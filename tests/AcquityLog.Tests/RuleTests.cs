@@ -1,12 +1,14 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 
 namespace AcquityLog.Tests
 {
     /// <summary>
-    /// The rules that the passes rest on: snapshot names, unit grouping, alarm lines and settings.
+    /// The rules that the passes rest on: snapshot names, the copy, unit grouping, alarm lines and
+    /// settings.
     /// </summary>
     public class RuleTests
     {
@@ -46,6 +48,27 @@ namespace AcquityLog.Tests
         }
 
         [Fact]
+        public void CopyLeavesASnapshotItCannotLockInPlaceAndQueuesNothing()
+        {
+            using (Site site = new Site())
+            {
+                string config = site.Write("LAB1-SM", "SM-Config-LAB1-S1.xml", "<Config/>");
+                AcquityModuleFiles files = new AcquityModuleFiles(site.Html);
+
+                using (new MutexHolder(GenericLogFile.CONFIGSTATUSMUTEXNAME))
+                using (Mutex configStatus = new Mutex(false, GenericLogFile.CONFIGSTATUSMUTEXNAME))
+                {
+                    files.CopyStatusDetailAndConfigFilesToTempDir(configStatus, true);
+                }
+                SystemUnitCollection collection = new SystemUnitCollection();
+                files.GetEachConfigAndStatusDetailFromTempLocation(collection);
+
+                Assert.True(File.Exists(config));
+                Assert.Empty(collection.systemUnitArray);
+            }
+        }
+
+        [Fact]
         public void ParseMessageStringSplitsBracketedLinesAndRejectsOthers()
         {
             string message, system, shortName, serial;
@@ -58,6 +81,10 @@ namespace AcquityLog.Tests
             Assert.False(GenericLogFile.ParseMessageString("E1 (Lab) (SM123) Door open", out message, out system, out shortName, out serial));
             Assert.False(GenericLogFile.ParseMessageString("W300 ACQ-TUV Lamp weak", out message, out system, out shortName, out serial));
             Assert.False(GenericLogFile.ParseMessageString("E1 (Lab A) (SM#123)", out message, out system, out shortName, out serial));
+
+            // An empty module tag token, from a double space, is joined like any other token.
+            Assert.True(GenericLogFile.ParseMessageString("E1 (Lab)  (SM#123) Door open", out message, out system, out shortName, out serial));
+            Assert.Equal(new[] { "E1 Door [Service] open", "Lab", "123" }, new[] { message, system, serial });
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using Xunit;
@@ -105,6 +107,46 @@ namespace AcquityLog.Tests
         {
             Environment.CurrentDirectory = previousDirectory;
             Directory.Delete(Root, true);
+        }
+    }
+
+    /// <summary>
+    /// Takes the named mutexes on another thread, as another program would, and keeps them until
+    /// it is disposed.
+    /// </summary>
+    public sealed class MutexHolder : IDisposable
+    {
+        private readonly ManualResetEvent held = new ManualResetEvent(false);
+        private readonly ManualResetEvent release = new ManualResetEvent(false);
+        private readonly Thread thread;
+
+        public MutexHolder(params string[] names)
+        {
+            thread = new Thread(() =>
+            {
+                Mutex[] mutexes = names.Select(name => new Mutex(false, name)).ToArray();
+                foreach (Mutex mutex in mutexes)
+                {
+                    mutex.WaitOne();
+                }
+                held.Set();
+                release.WaitOne();
+                foreach (Mutex mutex in mutexes)
+                {
+                    mutex.ReleaseMutex();
+                    mutex.Close();
+                }
+            });
+            thread.Start();
+            held.WaitOne();
+        }
+
+        public void Dispose()
+        {
+            release.Set();
+            thread.Join();
+            held.Close();
+            release.Close();
         }
     }
 }
