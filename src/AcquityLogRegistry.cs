@@ -49,7 +49,7 @@ namespace AcquityLog
         private const string INJECTCOUNTKey = "InjectionCount";
         private const string NEWLINE = "\n";
         private const string TAB = "\t";
-        private const string AlarmLogFileRelPah = "\\Log\\alarm.txt";
+        private const string AlarmLogFileRelPath = "\\Log\\alarm.txt";
 
         public string               // if not _OK then file is invalid!
             pumpStatusFile,
@@ -105,8 +105,8 @@ namespace AcquityLog
                 if (subkey == null) {
                     // Opening a missing subkey returns null rather than throwing, so the key is
                     // created first and then reopened writable before any SetValue call.
-                    Registry.LocalMachine.CreateSubKey(REG_PREFIX + SLASH + LOGCOLLECTION).Close(); // Case LOGCOLLECTION
-                    subkey = Registry.LocalMachine.OpenSubKey(REG_PREFIX + SLASH + LOGCOLLECTION, true); // Case LOGCOLLECTION
+                    Registry.LocalMachine.CreateSubKey(REG_PREFIX + SLASH + LOGCOLLECTION).Close();
+                    subkey = Registry.LocalMachine.OpenSubKey(REG_PREFIX + SLASH + LOGCOLLECTION, true);
                     if (subkey == null) {
 						return false;
 					}
@@ -127,18 +127,18 @@ namespace AcquityLog
                     subkey.SetValue(DEBUGINFOON, 0);
                 } else {
                     // checking alarms at least at this interval
-                    alarmCheckingInterval = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, PERIODMINS, alarmCheckingInterval); // Case LOGCOLLECTION
+                    alarmCheckingInterval = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, PERIODMINS, alarmCheckingInterval);
                     // where to output the Acquity log file 
-                    logFile = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, LOGFILEKEY, logFile); // Case LOGCOLLECTION
+                    logFile = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, LOGFILEKEY, logFile);
                     // Each ReadRegistryValueDefault call writes its default back when the value is
                     // missing, so a partly filled key is completed value by value.
-                    logFile2 = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, LOGFILEKEY2, logFile2); // Case LOGCOLLECTION
+                    logFile2 = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, LOGFILEKEY2, logFile2);
                     // where to output the system topology file
-                    systemTopoFile = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, SYSTEMTOPO, systemTopoFile); // Case LOGCOLLECTION
+                    systemTopoFile = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, SYSTEMTOPO, systemTopoFile);
                     // sending logs to CIS at least at this interval
-                    logSendingPeriod = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, LOGSENDPERIOD, logSendingPeriod); // Case LOGCOLLECTION
+                    logSendingPeriod = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, LOGSENDPERIOD, logSendingPeriod);
                     // debug info prints
-                    int tmp = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, DEBUGINFOON, debugOn ? 1 : 0); // Case LOGCOLLECTION
+                    int tmp = ReadRegistryValueDefault(REG_PREFIX + SLASH + LOGCOLLECTION, DEBUGINFOON, debugOn ? 1 : 0);
                     // Only the value 1 turns debug on; 2 or -1 leave it off.
                     debugOn = (tmp == 1);
                 }
@@ -204,11 +204,11 @@ namespace AcquityLog
                         if (!ReadRegistryValue(instKey, HTMLDIRECTORYKey, out regExString)) return false;      
                         // Runs before the alarm fallback below, because that fallback is built
                         // from this path.
-                        instrHTMLPath = (string)regExString.Clone();
+                        instrHTMLPath = regExString;
                         
                         //Alarm Log file
                         if (ReadRegistryValue(instKey, ALARMLOGFILEKEY, out regExString)) alarmFile = regExString;
-                        else alarmFile = instrHTMLPath.Substring(0, instrHTMLPath.LastIndexOf('\\')) + AlarmLogFileRelPah;                          
+                        else alarmFile = instrHTMLPath.Substring(0, instrHTMLPath.LastIndexOf('\\')) + AlarmLogFileRelPath;                          
                     }
                     else
                     {
@@ -286,12 +286,12 @@ namespace AcquityLog
                     {
                         regKey.SetValue(valIdent, defVal);
                     }
-                    resVal = (string)defVal.Clone();
+                    resVal = defVal;
                 }
             }
             catch (System.Exception)
             {
-                resVal = (string)defVal.Clone();
+                resVal = defVal;
             }
 
             return resVal;
@@ -336,8 +336,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_W2200Long.Clone();
-				return retVal;
+				return _W2200Long;
 			}
 		}
 
@@ -345,8 +344,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_WVHPLong.Clone();
-				return retVal;
+				return _WVHPLong;
 			}
 		}
 
@@ -354,8 +352,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_V2487Long.Clone();
-				return retVal;
+				return _V2487Long;
 			}
 		}
 
@@ -363,8 +360,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_PDALong.Clone();
-				return retVal;
+				return _PDALong;
 			}
 		}
 
@@ -373,8 +369,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_ELSDLong.Clone();
-				return retVal;
+				return _ELSDLong;
 			}
 		}
 
@@ -382,8 +377,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_W2200Short.Clone();
-				return retVal;
+				return _W2200Short;
 			}
 		}
 
@@ -391,8 +385,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_WVHPShort.Clone();
-				return retVal;
+				return _WVHPShort;
 			}
 		}
 
@@ -400,8 +393,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_V2487Short.Clone();
-				return retVal;
+				return _V2487Short;
 			}
 		}
 
@@ -409,8 +401,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_PDAShort.Clone();
-				return retVal;
+				return _PDAShort;
 			}
 		}
 
@@ -419,8 +410,7 @@ namespace AcquityLog
 		{
 			get
 			{
-				string retVal = (string)_ELSDShort.Clone();
-				return retVal;
+				return _ELSDShort;
 			}
 		}
 
