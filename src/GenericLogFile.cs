@@ -41,7 +41,7 @@ namespace AcquityLog
         private const string CDS_MESSAGES_TAG = "CDSMessages";
         private const string SITEMAP_XML_PATH = @"C:\Program Files\ConnectionsInsight\qsa\etc\sitemap.xml";
         private const string SERIAL_NUMBER_XPATH = @"/ModificationMap/replace/text[@symbol='__SA_ASSET_NAME__']";
-        private const string OTHER_COMPONENT_PREFIX = " [OtherComponent]";
+        private const string OTHER_COMPONENT_SUFFIX = " [OtherComponent]";
         #endregion
 
         #region Member Variables
@@ -141,11 +141,11 @@ namespace AcquityLog
 			//Write out the Log File
             if (DoesLogFolderExist(true))
             {
-                StreamWriter textOut12 = new StreamWriter(registry.logFile2, false);
-                XmlTextWriter xmlWriter12 = new XmlTextWriter(textOut12);
-                xmlWriter12.WriteStartDocument();
+                StreamWriter textOut = new StreamWriter(registry.logFile2, false);
+                XmlTextWriter xmlWriter = new XmlTextWriter(textOut);
+                xmlWriter.WriteStartDocument();
 
-                xmlWriter12.WriteStartElement(LOG_TAG);
+                xmlWriter.WriteStartElement(LOG_TAG);
 
                 foreach (SystemUnit unit in unitCollection.systemUnitArray)
                 {
@@ -153,12 +153,12 @@ namespace AcquityLog
                     // topology file hold only the newer units.
                     if (unit.Complete && (false == unit.IsOldSystem()))
                     {
-                        xmlWriter12.WriteStartElement(GENERIC_INSTRUMENT_TAG);
-                        WriteCommonData(unit, xmlWriter12);
-                        WriteConfigFile(unit.ConfigFile.FullName, xmlWriter12); //Fill in data
-                        WriteStatusDetailFile(unit.StatusDetailFile.FullName, xmlWriter12);
-                        WriteErrorMessages(unit, xmlWriter12);
-                        xmlWriter12.WriteEndElement();
+                        xmlWriter.WriteStartElement(GENERIC_INSTRUMENT_TAG);
+                        WriteCommonData(unit, xmlWriter);
+                        WriteConfigFile(unit.ConfigFile.FullName, xmlWriter); //Fill in data
+                        WriteStatusDetailFile(unit.StatusDetailFile.FullName, xmlWriter);
+                        WriteErrorMessages(unit, xmlWriter);
+                        xmlWriter.WriteEndElement();
                     }
                 }
 
@@ -166,18 +166,18 @@ namespace AcquityLog
                 // registry.
                 if (this.IsMassLynx() == true)
                 {
-                    xmlWriter12.WriteStartElement(GENERIC_INSTRUMENT_TAG);
-                    WriteCommonData(xmlWriter12, "MassLynx", "MassLynx", "None");
-                    WriteMassLynxStatusDetail(xmlWriter12);
-                    xmlWriter12.WriteEndElement();
+                    xmlWriter.WriteStartElement(GENERIC_INSTRUMENT_TAG);
+                    WriteCommonData(xmlWriter, "MassLynx", "MassLynx", "None");
+                    WriteMassLynxStatusDetail(xmlWriter);
+                    xmlWriter.WriteEndElement();
                 }
-                WriteOrphanMessages(xmlWriter12);
+                WriteOrphanMessages(xmlWriter);
 
-                xmlWriter12.WriteEndElement();
+                xmlWriter.WriteEndElement();
 
-                xmlWriter12.WriteEndDocument();
-                xmlWriter12.Flush();
-                xmlWriter12.Close();
+                xmlWriter.WriteEndDocument();
+                xmlWriter.Flush();
+                xmlWriter.Close();
             }
 
             //Create old backward compatible log file
@@ -241,8 +241,7 @@ namespace AcquityLog
                     string processPath = ToLongName(fullPath).ToLower();
                     if (processPath == proc)
                     {
-                        bool result = true;
-                        return result;
+                        return true;
                     }
                 }
                 catch (Exception)
@@ -301,19 +300,19 @@ namespace AcquityLog
 		private void WriteConfigFile(string path, XmlTextWriter xwriter)
 		{
 			xwriter.WriteStartElement(CONFIG_TAG);
-			StreamReader tsw1 = new StreamReader(path);
+			StreamReader streamReader = new StreamReader(path);
 
-			XmlTextReader xtr1 = new XmlTextReader(tsw1);
+			XmlTextReader xmlReader = new XmlTextReader(streamReader);
 			// With a null resolver no external entities or DTDs are fetched while reading module
 			// files.
-			xtr1.XmlResolver = null;
-			xtr1.MoveToContent();
-			string configXml = xtr1.ReadInnerXml();
+			xmlReader.XmlResolver = null;
+			xmlReader.MoveToContent();
+			string configXml = xmlReader.ReadInnerXml();
 			// The inner XML of the module's root element is copied into the log as is, without
 			// checking it. Malformed content makes the combined log malformed.
 			xwriter.WriteRaw(configXml);
-			xtr1.Close();
-			tsw1.Close();
+			xmlReader.Close();
+			streamReader.Close();
 
 			xwriter.WriteEndElement();
 		}
@@ -321,20 +320,20 @@ namespace AcquityLog
 		private void WriteStatusDetailFile(string path, XmlTextWriter xwriter)
 		{
 			xwriter.WriteStartElement(STATUSDETAIL_TAG);
-			StreamReader tsw1 = new StreamReader(path);
+			StreamReader streamReader = new StreamReader(path);
 
-			XmlTextReader xtr1 = new XmlTextReader(tsw1);
-			xtr1.XmlResolver = null;
-			xtr1.MoveToContent();
-			string configXml = xtr1.ReadInnerXml();
-			xwriter.WriteRaw(configXml);
-			xtr1.Close();
-			tsw1.Close();
+			XmlTextReader xmlReader = new XmlTextReader(streamReader);
+			xmlReader.XmlResolver = null;
+			xmlReader.MoveToContent();
+			string statusDetailXml = xmlReader.ReadInnerXml();
+			xwriter.WriteRaw(statusDetailXml);
+			xmlReader.Close();
+			streamReader.Close();
 
 			xwriter.WriteEndElement();
 		}
 
-        private void WriteCommonData(XmlTextWriter xwriter, string systemName, string instrumentType, string serialNumberTag)
+        private void WriteCommonData(XmlTextWriter xwriter, string systemName, string instrumentType, string serialNumber)
         {
             xwriter.WriteStartElement(COMMON_TAG);
             xwriter.WriteStartElement(SYSTEM_NAME_TAG);
@@ -344,7 +343,7 @@ namespace AcquityLog
             xwriter.WriteString(instrumentType);
             xwriter.WriteEndElement();
             xwriter.WriteStartElement(SERIAL_NUMBER_TAG);
-            xwriter.WriteString(serialNumberTag);
+            xwriter.WriteString(serialNumber);
             xwriter.WriteEndElement(); //serial number tag
             xwriter.WriteEndElement(); //common tag
         }
@@ -353,7 +352,7 @@ namespace AcquityLog
         {
             bool success = false;
             XmlNode resultsRoot = null;
-            string serialNumberTag = "";
+            string serialNumber = "";
             // If the config file cannot be parsed, or has no SerialNumber child, an empty serial
             // is written and the entry is still emitted.
             success = ObtainXMLRootNode(unit.ConfigFile.FullName, out resultsRoot);
@@ -361,12 +360,12 @@ namespace AcquityLog
             {
                 try
                 {
-                    serialNumberTag = resultsRoot[SERIAL_NUMBER_TAG].InnerText;
+                    serialNumber = resultsRoot[SERIAL_NUMBER_TAG].InnerText;
                 }
                 catch
                 { }
             }
-            WriteCommonData(xwriter, unit.SystemName, unit.InstrumentType, serialNumberTag);
+            WriteCommonData(xwriter, unit.SystemName, unit.InstrumentType, serialNumber);
         }
 
         private void WriteErrorMessages(SystemUnit unit, XmlTextWriter xwriter)
@@ -831,24 +830,24 @@ namespace AcquityLog
                             for (int currElement = 0; currElement < unit.MessageStrings.Count; currElement++)
                             {
                                 String currString = (String)unit.MessageStrings[currElement];
-                                log.AcquitySampleManager.ErrorLog.ErrorLogStrings[currElement] = (String)currString.Clone();
+                                log.AcquitySampleManager.ErrorLog.ErrorLogStrings[currElement] = currString;
                             }
                         }
 
                         //Collect unknown messages
                         for (int currElement = 0; currElement < unknownMessageQueue.Count; currElement++)
                         {
-                            String currString = ((String)unknownMessageQueue[currElement]) + OTHER_COMPONENT_PREFIX;
+                            String currString = ((String)unknownMessageQueue[currElement]) + OTHER_COMPONENT_SUFFIX;
 
-                            log.AcquitySampleManager.ErrorLog.ErrorLogStrings[unit.MessageStrings.Count + currElement] = (String)currString.Clone();
+                            log.AcquitySampleManager.ErrorLog.ErrorLogStrings[unit.MessageStrings.Count + currElement] = currString;
                         }
 
                         //Collect unknown but recognized messages
                         for (int currElement = 0; currElement < newInstrMessageQueue.Count; currElement++)
                         {
-                            String currString = ((String)newInstrMessageQueue[currElement]) + OTHER_COMPONENT_PREFIX;
+                            String currString = ((String)newInstrMessageQueue[currElement]) + OTHER_COMPONENT_SUFFIX;
 
-                            log.AcquitySampleManager.ErrorLog.ErrorLogStrings[unit.MessageStrings.Count+unknownMessageQueue.Count+ currElement] = (String)currString.Clone();
+                            log.AcquitySampleManager.ErrorLog.ErrorLogStrings[unit.MessageStrings.Count+unknownMessageQueue.Count+ currElement] = currString;
 
                         }
 
@@ -871,7 +870,7 @@ namespace AcquityLog
                             for (int currElement = 0; currElement < unit.MessageStrings.Count; currElement++)
 							{
 								String currString = (String)unit.MessageStrings[currElement];
-								log.AcquityPump.ErrorLog.ErrorLogStrings[currElement] = (String)currString.Clone();
+								log.AcquityPump.ErrorLog.ErrorLogStrings[currElement] = currString;
 							}
 						}
 					}
@@ -889,7 +888,7 @@ namespace AcquityLog
                             for (int currElement = 0; currElement < unit.MessageStrings.Count; currElement++)
 							{
 								String currString = (String)unit.MessageStrings[currElement];
-								log.AcquityTUV.ErrorLog.ErrorLogStrings[currElement] = (String)currString.Clone();
+								log.AcquityTUV.ErrorLog.ErrorLogStrings[currElement] = currString;
 							}
 						}
 					}
@@ -907,7 +906,7 @@ namespace AcquityLog
                             for (int currElement = 0; currElement < unit.MessageStrings.Count; currElement++)
 							{
 								String currString = (String)unit.MessageStrings[currElement];
-								log.AcquityPDA.ErrorLog.ErrorLogStrings[currElement] = (String)currString.Clone();
+								log.AcquityPDA.ErrorLog.ErrorLogStrings[currElement] = currString;
 							}
 						}
 					}
@@ -925,7 +924,7 @@ namespace AcquityLog
                             for (int currElement = 0; currElement < unit.MessageStrings.Count; currElement++)
 							{
 								String currString = (String)unit.MessageStrings[currElement];
-								log.AcquityELSD.ErrorLog.ErrorLogStrings[currElement] = (String)currString.Clone();
+								log.AcquityELSD.ErrorLog.ErrorLogStrings[currElement] = currString;
 							}
 						}
 					}
@@ -940,17 +939,17 @@ namespace AcquityLog
                 //Collect unknown messages
                 for (int currElement = 0; currElement < unknownMessageQueue.Count; currElement++)
                 {
-                    String currString = ((String)unknownMessageQueue[currElement]) + OTHER_COMPONENT_PREFIX;
+                    String currString = ((String)unknownMessageQueue[currElement]) + OTHER_COMPONENT_SUFFIX;
 
-                    log.AcquitySampleManager.ErrorLog.ErrorLogStrings[currElement] = (String)currString.Clone();
+                    log.AcquitySampleManager.ErrorLog.ErrorLogStrings[currElement] = currString;
                 }
 
                 //Collect unknown but recognized messages
                 for (int currElement = 0; currElement < newInstrMessageQueue.Count; currElement++)
                 {
-                    String currString = ((String)newInstrMessageQueue[currElement]) + OTHER_COMPONENT_PREFIX;
+                    String currString = ((String)newInstrMessageQueue[currElement]) + OTHER_COMPONENT_SUFFIX;
 
-                    log.AcquitySampleManager.ErrorLog.ErrorLogStrings[unknownMessageQueue.Count + currElement] = (String)currString.Clone();
+                    log.AcquitySampleManager.ErrorLog.ErrorLogStrings[unknownMessageQueue.Count + currElement] = currString;
 
                 }
 
@@ -1009,47 +1008,47 @@ namespace AcquityLog
 			}
 
             // BEGIN writing to the log file
-            StreamWriter textOut2 = new StreamWriter(registry.systemTopoFile, false);
-			XmlTextWriter xmlWriter2 = new XmlTextWriter(textOut2);
-			xmlWriter2.WriteStartDocument();
+            StreamWriter textOut = new StreamWriter(registry.systemTopoFile, false);
+			XmlTextWriter xmlWriter = new XmlTextWriter(textOut);
+			xmlWriter.WriteStartDocument();
 
-			xmlWriter2.WriteStartElement(SYSTEMS_TAG);
+			xmlWriter.WriteStartElement(SYSTEMS_TAG);
 
 			//Put in serial numbers and groupings
 			SystemUnit currUnit;
 			for (int i = 0; i < systemList.Count; i++)
 			{
-				xmlWriter2.WriteStartElement(SYSTEM_TAG);
+				xmlWriter.WriteStartElement(SYSTEM_TAG);
 
 				SystemUnitGrouping currSystem = (SystemUnitGrouping)systemList[i];
 				//SAVE System Name
-				xmlWriter2.WriteStartElement(SYSTEM_NAME_TAG);
-				xmlWriter2.WriteString(currSystem.SystemName);
-				xmlWriter2.WriteEndElement(); //system name tag
+				xmlWriter.WriteStartElement(SYSTEM_NAME_TAG);
+				xmlWriter.WriteString(currSystem.SystemName);
+				xmlWriter.WriteEndElement(); //system name tag
 
 				// Get dequeues the units, so each grouping can be written only once.
 				while (currSystem.Get(out currUnit))
 				{
-					xmlWriter2.WriteStartElement(MODULE_TAG);
+					xmlWriter.WriteStartElement(MODULE_TAG);
 
-					xmlWriter2.WriteStartElement(MODULE_NAME_TAG);
-					xmlWriter2.WriteString(currUnit.InstrumentType);
-					xmlWriter2.WriteEndElement(); //module name tag
+					xmlWriter.WriteStartElement(MODULE_NAME_TAG);
+					xmlWriter.WriteString(currUnit.InstrumentType);
+					xmlWriter.WriteEndElement(); //module name tag
 
-					xmlWriter2.WriteStartElement(SERIAL_NUMBER_TAG);
-					xmlWriter2.WriteString(currUnit.SerialNumber);
-					xmlWriter2.WriteEndElement(); //serial number tag
+					xmlWriter.WriteStartElement(SERIAL_NUMBER_TAG);
+					xmlWriter.WriteString(currUnit.SerialNumber);
+					xmlWriter.WriteEndElement(); //serial number tag
 
-					xmlWriter2.WriteEndElement();
+					xmlWriter.WriteEndElement();
 				}
 
-				xmlWriter2.WriteEndElement(); //system tag
+				xmlWriter.WriteEndElement(); //system tag
 			}
-			xmlWriter2.WriteEndElement(); //systems tag
+			xmlWriter.WriteEndElement(); //systems tag
 
-			xmlWriter2.WriteEndDocument();
-			xmlWriter2.Flush();
-			xmlWriter2.Close();
+			xmlWriter.WriteEndDocument();
+			xmlWriter.Flush();
+			xmlWriter.Close();
 		}
 		#endregion
 
@@ -1057,8 +1056,7 @@ namespace AcquityLog
 		private bool LockMutex(Mutex mutex)
 		{
 			// Waits at most 10 seconds and then returns false instead of throwing.
-			bool signal = mutex.WaitOne(10000, false);
-			return signal;
+			return mutex.WaitOne(10000, false);
 		}
 
 		private void UnLockMutex(Mutex mutex)
@@ -1203,9 +1201,9 @@ namespace AcquityLog
     //This class objectifies the notion of a group of system units that belong to one single instance of a system as represented by the Acquity Instrument Database
 	internal class SystemUnitGrouping
 	{
-		public SystemUnitGrouping(string systems)
+		public SystemUnitGrouping(string systemName)
 		{
-			systemName = systems;
+			this.systemName = systemName;
 		}
 
 		public string SystemName
