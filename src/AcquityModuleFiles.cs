@@ -77,10 +77,9 @@ namespace AcquityLog
                 //don't copy back the temp dir
                 if ( htmlUnitDir.Name != TEMPACQUITYCONNECTIONSINSIGHTDIRECTORY )
                 {
-                    DirectoryInfo unitDir = new DirectoryInfo( htmlUnitDir.FullName );
-                    FileInfo[] configFiles = unitDir.GetFiles();
+                    FileInfo[] unitFiles = htmlUnitDir.GetFiles();
 
-                    foreach ( FileInfo fileInfo in configFiles )
+                    foreach ( FileInfo fileInfo in unitFiles )
                     {
                         if ( SystemUnit.IsValidConfigOrStatusDetailFile( fileInfo.Name ) )
                         {

@@ -275,17 +275,17 @@ namespace AcquityLog
 			resultsRoot = null;
 			try
 			{
-				string x = "";
+				string xmlText = "";
 				StreamReader reader = File.OpenText( configFile );
-				x = reader.ReadToEnd();
+				xmlText = reader.ReadToEnd();
 				reader.Close();
-				if ( x != null && x != "" )
+				if ( xmlText != null && xmlText != "" )
 				{
 					XmlDocument doc = new XmlDocument();
 					// With no resolver, external DTDs and entities referenced by the snapshot are
 					// not fetched.
 					doc.XmlResolver = null;
-					doc.LoadXml( x );
+					doc.LoadXml( xmlText );
 					resultsRoot = doc.DocumentElement;
 				}
 				else

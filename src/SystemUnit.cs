@@ -268,7 +268,7 @@ namespace AcquityLog
             if (systemName.IndexOf('~') != -1)
                 return false;
 
-            string lastPiece = (string)s[s.Length-1].Clone();
+            string lastPiece = s[s.Length-1];
             string lastPiece_lc = lastPiece.ToLower();
             // The extension check ignores case, so ".XML" passes. The serial number is cut at the
             // first ".xml" found, so "A.xml.xml" yields "A".
@@ -347,14 +347,10 @@ namespace AcquityLog
         /// <returns></returns>
         public override string ToString()
         {
-            string returnString;
-
             // Fields are separated by tabs and include the Complete state.
-            returnString = "System Name: " + systemName + "\t" + "Instrument Type:"
+            return "System Name: " + systemName + "\t" + "Instrument Type:"
                     + instrType + "\t" + "SerialNum: " + serialNumber
                     + "\t" + "Complete:" + Complete;
-
-            return returnString;
         }
     }
 }
